@@ -15,6 +15,8 @@ namespace TPM
 
 		string cutPoints = String.Empty;
 		string[] points;
+		// Counts the runs of Step 2; a run that is no longer the latest stops playing its segments.
+		int playRun;
 
 		private System.Windows.Forms.Button btnSetBreakPoint;
 		private System.Windows.Forms.Button btnStop;
@@ -54,6 +56,7 @@ namespace TPM
 
 		protected override void Dispose(bool disposing)
 		{
+			playRun++;
 			if (disposing && components != null)
 			{
 				components.Dispose();
@@ -445,6 +448,9 @@ namespace TPM
 			
 			if(ofdOpenAudio.ShowDialog() == DialogResult.OK)
 			{				
+				playRun++;
+				if(aTrack != null)
+					aTrack.Dispose();
 				aTrack = new Microsoft.DirectX.AudioVideoPlayback.Audio(ofdOpenAudio.FileName);
 				MessageBox.Show("Step 1 done. ");
 				btnCut.Enabled = true;
@@ -525,13 +531,16 @@ namespace TPM
 			string sep = " ";
 			char[] sepChar = sep.ToCharArray();
 
-			return breakpoints.Split(sepChar);
+			return breakpoints.Split(sepChar, StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		private void btnOpenBoth_Click(object sender, System.EventArgs e)
 		{
 			if(ofdOpenAudio.ShowDialog() == DialogResult.OK)
 			{				
+				playRun++;
+				if(aTrack != null)
+					aTrack.Dispose();
 				aTrack = new Microsoft.DirectX.AudioVideoPlayback.Audio(ofdOpenAudio.FileName);				
 				if(ofdOpenTPM.ShowDialog() == DialogResult.OK)
 				{
@@ -570,6 +579,7 @@ namespace TPM
 				}
 			}
 			
+			int run = ++playRun;
 			double prevTime = 0;
 			double currTime = 0;
 			double duration;
@@ -578,10 +588,12 @@ namespace TPM
 				currTime = Convert.ToDouble(s);
 				duration = currTime - prevTime;				
 				playSegment(aTrack, prevTime, currTime);
-				// Sleeps for the segment's playing time, then for that time times the ratio; a 4 s
+				// Waits for the segment's playing time, then for that time times the ratio; a 4 s
 				// segment with ratio 1.5 plays 4 s, then waits 6 s.
-				System.Threading.Thread.Sleep(Convert.ToInt32(duration*1000));
-				System.Threading.Thread.Sleep(Convert.ToInt32(duration * 1000 * pauseRatio));
+				wait(Convert.ToInt32(duration*1000), run);
+				wait(Convert.ToInt32(duration * 1000 * pauseRatio), run);
+				if(run != playRun)
+					return;
 				prevTime = currTime;
 		   }
 			// The last segment runs from the final point to the end of the track, with no pause
@@ -589,8 +601,20 @@ namespace TPM
 			playSegment(aTrack, prevTime, aTrack.Duration);			
 		}
 
+		// Keeps the window answering while a run of Step 2 waits, and ends the wait once the run is over.
+		private void wait(int milliseconds, int run)
+		{
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+			while(run == playRun && clock.ElapsedMilliseconds < milliseconds)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+		}
+
 		private void btnStop2_Click(object sender, System.EventArgs e)
 		{
+			playRun++;
 			aTrack.Stop();
 		}
 

@@ -29,7 +29,7 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 		}
 	}
 
-	public class Audio
+	public class Audio : IDisposable
 	{
 		// Seek positions are given in 100-nanosecond units.
 		private const double UnitsPerSecond = 10000000;
@@ -106,6 +106,12 @@ namespace Microsoft.DirectX.AudioVideoPlayback
 		{
 			Hold();
 			Tell("Stop at {0:0.###} s", position);
+		}
+
+		// Releases the track; what was playing stops.
+		public void Dispose()
+		{
+			Hold();
 		}
 
 		private void Hold()

@@ -202,13 +202,25 @@ namespace TPM.Tests
 		}
 
 		[Fact]
-		public void Stop2_StopsTheTrack()
+		public void Stop2_WhileStep2Plays_StopsTheTrackAndTheSegmentsLeft()
 		{
-			OpenBoth("0.2");
+			OpenBoth("1 2");
 			Field<TextBox>("txtPauseRatio").Text = "0";
+			System.Windows.Forms.Timer stop = new System.Windows.Forms.Timer();
+			stop.Interval = 500;
+			stop.Tick += delegate
+			{
+				stop.Stop();
+				Click("btnStop2_Click");
+			};
+			stop.Start();
+			System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
 			Click("btnStartPlay_Click");
-			Click("btnStop2_Click");
-			AssertHalted(Field<Audio>("aTrack"));
+			stop.Dispose();
+			Assert.InRange(clock.Elapsed.TotalSeconds, 0.4, 0.95);
+			Audio track = Field<Audio>("aTrack");
+			AssertHalted(track);
+			Assert.InRange(track.CurrentPosition, 0.4, 0.95);
 		}
 	}
 }
