@@ -528,10 +528,7 @@ namespace TPM
 
 		private string[] getBreakPoints(string breakpoints)
 		{
-			string sep = " ";
-			char[] sepChar = sep.ToCharArray();
-
-			return breakpoints.Split(sepChar, StringSplitOptions.RemoveEmptyEntries);
+			return breakpoints.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 
 		private void btnOpenBoth_Click(object sender, System.EventArgs e)
